@@ -53,7 +53,7 @@ public class DetonateByTime : NetworkBehaviour
             GameController gameController = gameControllerObject.GetComponent<GameController>();
             // The explosion effect goes to clients by RPC; damage below is applied on the server
             // only.
-            gameController.CallRpcCreateExplosion(transform.position, transform.rotation);
+            gameController.RpcCreateExplosion(transform.position, transform.rotation);
             gameController.ExplosionDamagePlayerServer(transform.position, impactRadius, impactForce, damage);
             // The bomb object is destroyed only when the controller was found; otherwise it stays
             // in the scene.

@@ -26,7 +26,7 @@ public partial class GameController : NetworkBehaviour
                 {
                     return;
                 }
-                spectatorPlayerControllerLocal.CallCmdExitSpectatorMode(spectatorPlayerControllerLocal.gameObject);
+                spectatorPlayerControllerLocal.CmdExitSpectatorMode(spectatorPlayerControllerLocal.gameObject);
                 spectatorPlayerControllerLocal = null;
                 CustomNetworkManager.instance.spectatingText = "";
                 followTarget = null;
@@ -164,7 +164,7 @@ public partial class GameController : NetworkBehaviour
                 }
                 else
                 {
-                    component.CallRpcKnockBackPlayer(vector);
+                    component.RpcKnockBackPlayer(vector);
                 }
             }
         }
@@ -224,7 +224,7 @@ public partial class GameController : NetworkBehaviour
             // respawn instead of one from every client.
             if (pc.isLocalPlayer)
             {
-                pc.CallCmdResetPlayer(player);
+                pc.CmdResetPlayer(player);
             }
         }
     }

@@ -58,19 +58,19 @@ public class GameStateFractureBall : GameState
                 }
             }
 
-            CallRpcUpdateReadyCount(readyCount, connectionsCount, blueTeamCount, redTeamCount);
+            RpcUpdateReadyCount(readyCount, connectionsCount, blueTeamCount, redTeamCount);
             CheckStartGame();
         }
         else if (gamePhase == Phase.Match)
         {
-            CallRpcUpdateConnectionsCount(connectionsCount);
+            RpcUpdateConnectionsCount(connectionsCount);
 
             // A player who joins during a running match is sent to spectator mode on their own
             // client only. The lobby counts are left untouched.
             NetworkConnection target = NetworkServer.connections.FirstOrDefault(c => c != null && c.connectionId == connectionId);
             if (target != null)
             {
-                CallTargetRequestSpectatorMode(target);
+                TargetRequestSpectatorMode(target);
             }
         }
     }
@@ -109,7 +109,7 @@ public class GameStateFractureBall : GameState
         player.GetGameController().spectatorPlayerControllerLocal = player;
         CustomNetworkManager.instance.spectatingText = "[Spectating]";
         // Now you can safely call the command
-        player.CallCmdEnterSpectatorMode(player.gameObject);
+        player.CmdEnterSpectatorMode(player.gameObject);
     }
 
     [ClientRpc]
@@ -150,7 +150,7 @@ public class GameStateFractureBall : GameState
             // match, while 3 against 1 only warns and stays in the lobby.
             if (Math.Abs(blueTeamCount - redTeamCount) > 1)
             {
-                CallRpcWarnImbalance();
+                RpcWarnImbalance();
             }
             else
             {
@@ -158,7 +158,7 @@ public class GameStateFractureBall : GameState
                 // lobby check and cannot start a second match.
                 this.gamePhase = Phase.Match;
                 GameController gameController = FindObjectOfType<GameController>();
-                CallRpcStartMatch(gameController.respawnDelay);
+                RpcStartMatch(gameController.respawnDelay);
                 ResetBallAndPlayersServer();
                 StartMatchTimer(gameController.respawnDelay);
             }
@@ -201,24 +201,24 @@ public class GameStateFractureBall : GameState
         if (goalColor == "GoalBlue")
         {
             this.redScore++;
-            CallRpcUpdateScore(redScore, blueScore);
+            RpcUpdateScore(redScore, blueScore);
             if (redScore >= scoreToWin)
             {
                 // Server state resets before RpcEndMatch, so any further goal is dropped by the
                 // phase check. Clients reset their own copies after respawnDelay in
                 // DelayedEndMatch.
                 ResetStatusServer();
-                CallRpcEndMatch("Red");
+                RpcEndMatch("Red");
             }
         }
         else if (goalColor == "GoalRed")
         {
             this.blueScore++;
-            CallRpcUpdateScore(redScore, blueScore);
+            RpcUpdateScore(redScore, blueScore);
             if (blueScore >= scoreToWin)
             {
                 ResetStatusServer();
-                CallRpcEndMatch("Blue");
+                RpcEndMatch("Blue");
             }
         }
 
@@ -282,7 +282,7 @@ public class GameStateFractureBall : GameState
 
         while (countDown > 0)
         {
-            CallRpcUpdateCountDownText(countDown);
+            RpcUpdateCountDownText(countDown);
             yield return new WaitForSeconds(1);
             countDown--;
         }
@@ -293,7 +293,7 @@ public class GameStateFractureBall : GameState
         // early. The end block below is then skipped, so the result is announced only once.
         while (secondsRemaining > 0 && gamePhase == Phase.Match)
         {
-            CallRpcUpdateTimerText(secondsRemaining);
+            RpcUpdateTimerText(secondsRemaining);
             yield return new WaitForSeconds(1);
             secondsRemaining--;
 
@@ -326,7 +326,7 @@ public class GameStateFractureBall : GameState
             string winningTeam = redScore > blueScore ? "Red" : blueScore > redScore ? "Blue" : "Draw";
             // The winner is computed above because this call zeroes both scores.
             ResetStatusServer();
-            CallRpcEndMatch(winningTeam);
+            RpcEndMatch(winningTeam);
         }
     }
 
@@ -372,7 +372,7 @@ public class GameStateFractureBall : GameState
                 spawnPoints[i] = playerSpawnPointDictionary[key];
                 i++;
             }
-            gameController.CallRpcCreateBallExplosion(pos, rot, players, spawnPoints);
+            gameController.RpcCreateBallExplosion(pos, rot, players, spawnPoints);
 
             // ✅ Remove the old ball
             if (existingBall.GetComponent<NetworkIdentity>() != null)
@@ -388,7 +388,7 @@ public class GameStateFractureBall : GameState
         }
 
         // Cosmetic balls exist only on clients, so they are removed through an RPC.
-        CallRpcDestroyCosmeticBalls();
+        RpcDestroyCosmeticBalls();
 
         foreach (PlayerController player in FindObjectsOfType<PlayerController>())
         {
@@ -396,7 +396,7 @@ public class GameStateFractureBall : GameState
             // one spawns.
             if (player != null && player.hasBallServer)
             {
-                player.NetworkhasBallServer = false;
+                player.hasBallServer = false;
             }
         }
 

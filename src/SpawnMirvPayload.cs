@@ -28,7 +28,7 @@ public class SpawnMirvPayload : NetworkBehaviour
         // An override of zero keeps the current body velocity. Any other value sends the payloads
         // along this object's up axis at that speed.
         var velocity = payloadSpeedOverride == 0 ? rb.velocity : (Vector2)this.transform.up * payloadSpeedOverride;
-        gameObject.GetComponent<PlayerController>().CallRpcCreateMirvPayloads(this.gameObject.transform.position, this.gameObject.transform.rotation, velocity);
+        gameObject.GetComponent<PlayerController>().RpcCreateMirvPayloads(this.gameObject.transform.position, this.gameObject.transform.rotation, velocity);
 
         Destroy(this.gameObject);
     }

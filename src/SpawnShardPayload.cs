@@ -51,7 +51,7 @@ public class SpawnShardPayload : DestroyByContact
         }
         else
         {
-            gameObject.GetComponent<PlayerController>().CallRpcCreateShardPayload(this.gameObject.transform.position, this.gameObject.transform.rotation);
+            gameObject.GetComponent<PlayerController>().RpcCreateShardPayload(this.gameObject.transform.position, this.gameObject.transform.rotation);
         }
     }
 
@@ -75,7 +75,7 @@ public class SpawnShardPayload : DestroyByContact
             if (networkIdentity != null)
             {
                 // Set before NetworkServer.Spawn so the bot's netId goes out with the spawn.
-                gameObject.GetComponent<IgnoreCollisionWithSpawner>().NetworkspawnedBy = networkIdentity.netId;
+                gameObject.GetComponent<IgnoreCollisionWithSpawner>().spawnedBy = networkIdentity.netId;
             }
             NetworkServer.Spawn(gameObject);
         }

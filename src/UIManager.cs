@@ -87,7 +87,7 @@ public class UIManager : MonoBehaviour
             if (!ready)
             {
                 ready = true;
-                localPlayer.CallCmdSetReady(ready);
+                localPlayer.CmdSetReady(ready);
 
                 readyButtonText.text = "Unready";
 
@@ -100,7 +100,7 @@ public class UIManager : MonoBehaviour
             else
             {
                 ready = false;
-                localPlayer.CallCmdSetReady(ready);
+                localPlayer.CmdSetReady(ready);
 
                 readyButtonText.text = "Ready";
 
@@ -122,7 +122,7 @@ public class UIManager : MonoBehaviour
         if (localPlayer != null)
         {
             // The ready button appears without waiting for the server to confirm the team change.
-            localPlayer.CallCmdChangeTeams("Blue");
+            localPlayer.CmdChangeTeams("Blue");
             readyButton.gameObject.SetActive(true);
             UpdateGameStateText("Lobby: Press Ready.");
         }
@@ -134,7 +134,7 @@ public class UIManager : MonoBehaviour
 
         if (localPlayer != null)
         {
-            localPlayer.CallCmdChangeTeams("Red");
+            localPlayer.CmdChangeTeams("Red");
             readyButton.gameObject.SetActive(true);
             UpdateGameStateText("Lobby: Press Ready.");
         }

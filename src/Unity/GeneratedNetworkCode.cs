@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.NetworkSystem;
 using System.Runtime.InteropServices;
 namespace Unity
 {
