@@ -14,11 +14,16 @@ public class PlayerController : NetworkBehaviour
     public int health;
 
     // Prefabs set in the Inspector.
+    public GameObject bomb;
+    public GameObject mirv;
+    public GameObject ripper;
     public GameObject cosmeticBallPrefab;
     public GameObject cosmeticSpikePrefab;
     public GameObject mirvPayload;
     public GameObject shardBomb;
     public GameObject shard;
+    public float projectileSpeed = 10f;
+    public float repulseRadius = 5f;
 
     public string teamColor = "";
     [SyncVar]
@@ -50,6 +55,7 @@ public class PlayerController : NetworkBehaviour
     public override void OnStartServer()
     {
         health = maxHealth;
+        targetNetworkPosition = transform.position;
     }
 
     void Update()
@@ -68,6 +74,39 @@ public class PlayerController : NetworkBehaviour
         if (cosmeticSpike != null)
         {
             cosmeticSpike.transform.position = transform.position;
+        }
+
+        if (!isLocalPlayer)
+        {
+            return;
+        }
+        if (Input.GetKeyDown(KeyCode.E))
+        {
+            if (hasSpike && atPlantSite)
+            {
+                CmdPlantSpike();
+            }
+            else if (atDefuseSite)
+            {
+                CmdDefuseSpike();
+            }
+        }
+        if (Input.GetKeyDown(KeyCode.F))
+        {
+            CmdFire();
+        }
+    }
+
+    /// <summary>
+    /// A player carrying the ball into a goal scores for the other team.
+    /// </summary>
+    void OnTriggerEnter2D(Collider2D collider2D)
+    {
+        if (isServer && hasBallServer && (collider2D.CompareTag("GoalBlue") || collider2D.CompareTag("GoalRed")))
+        {
+            GameState gameState = GetGameState();
+            gameState.ScoreGoal(collider2D.tag);
+            gameState.ResetBallAndPlayersServer();
         }
     }
 
@@ -223,6 +262,103 @@ public class PlayerController : NetworkBehaviour
     {
         hasSpike = false;
         Destroy(cosmeticSpike);
+    }
+
+    /// <summary>
+    /// The bomb is planted where the player stands; its DetonateByTime starts the spike timer.
+    /// </summary>
+    [Command]
+    public void CmdPlantSpike()
+    {
+        if (!hasSpikeServer || plantingSpikeServer)
+        {
+            return;
+        }
+        plantingSpikeServer = true;
+        hasSpikeServer = false;
+        NetworkServer.Spawn(Instantiate(bomb, transform.position, Quaternion.identity));
+        RpcDestroyCosmeticSpike();
+    }
+
+    [ClientRpc]
+    private void RpcDestroyCosmeticSpike()
+    {
+        DestroyCosmeticSpike();
+    }
+
+    /// <summary>
+    /// A Blue player at the planted bomb defuses it, and Blue wins the round.
+    /// </summary>
+    [Command]
+    public void CmdDefuseSpike()
+    {
+        DetonateByTime plantedBomb = FindObjectOfType<DetonateByTime>();
+        if (plantedBomb == null || defusingSpikeServer || teamColorServer != "Blue")
+        {
+            return;
+        }
+        defusingSpikeServer = true;
+        NetworkServer.Destroy(plantedBomb.gameObject);
+        GameState gameState = GetGameState();
+        gameState.ScoreGoal("GoalRed");
+        gameState.ResetBallAndPlayersServer();
+    }
+
+    /// <summary>
+    /// Uses the oldest weapon picked up: a projectile fired ahead of the player, or the repulser.
+    /// </summary>
+    [Command]
+    public void CmdFire()
+    {
+        if (inventory.Count == 0)
+        {
+            return;
+        }
+        string weapon = inventory[0];
+        inventory.RemoveAt(0);
+        if (weapon == "RepulserPickup")
+        {
+            RepulseProjectilesServer();
+            return;
+        }
+
+        GameObject prefab = weapon == "MirvPickup" ? mirv : weapon == "ShardPickup" ? shardBomb : ripper;
+        GameObject projectile = Instantiate(prefab, transform.position + transform.up, transform.rotation);
+        projectile.GetComponent<Rigidbody2D>().velocity = transform.up * projectileSpeed;
+        // Set before the spawn, so that the spawner goes out with it.
+        SpawnMirvPayload mirvPayloadSpawner = projectile.GetComponent<SpawnMirvPayload>();
+        if (mirvPayloadSpawner != null)
+        {
+            mirvPayloadSpawner.spawnedBy = netId;
+        }
+        SpawnShardPayload shardPayloadSpawner = projectile.GetComponent<SpawnShardPayload>();
+        if (shardPayloadSpawner != null)
+        {
+            shardPayloadSpawner.spawnedBy = netId;
+        }
+        projectile.GetComponent<IgnoreCollisionWithSpawner>().spawnedBy = netId;
+        NetworkServer.Spawn(projectile);
+    }
+
+    /// <summary>
+    /// Turns back the projectiles of other players within repulseRadius, here and on every client.
+    /// </summary>
+    [Server]
+    private void RepulseProjectilesServer()
+    {
+        List<NetworkInstanceId> projectileIds = new List<NetworkInstanceId>();
+        List<Vector2> velocities = new List<Vector2>();
+        foreach (IgnoreCollisionWithSpawner projectile in FindObjectsOfType<IgnoreCollisionWithSpawner>())
+        {
+            if (projectile.spawnedBy != netId && Vector3.Distance(projectile.transform.position, transform.position) <= repulseRadius)
+            {
+                Rigidbody2D body = projectile.GetComponent<Rigidbody2D>();
+                body.velocity = -body.velocity;
+                projectileIds.Add(projectile.netId);
+                velocities.Add(body.velocity);
+            }
+        }
+        GetGameController().RpcRepulseBackProjectiles(projectileIds.ToArray(), velocities.ToArray());
     }
 
     public void SetAtPlantSite(bool value)

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        public string name { get; set; }
 
         // Set once Destroy has taken effect; from then on the object compares equal to null.
         internal bool destroyed;
