@@ -160,6 +160,27 @@ public class GameScene
         Host.Frame();
     }
 
+    /// <summary>
+    /// This machine's client connects with that ship; its player is Player0.
+    /// </summary>
+    public void Join(int ship)
+    {
+        networkManager.selectedShip = ship;
+        networkManager.StartClient();
+    }
+
+    /// <summary>
+    /// Another client connects and sends what its network manager sends: its version, then its
+    /// ship. Its player is named Player and the connection id.
+    /// </summary>
+    public NetworkConnection ConnectClient(int ship, string version)
+    {
+        NetworkConnection conn = Host.ConnectClient();
+        conn.Send(CustomNetworkManager.VersionCheckMsgType, new VersionCheckMessage { version = version });
+        ClientScene.AddPlayer(conn, 0, new ShipSelectionMessage { shipSelection = ship });
+        return conn;
+    }
+
     private static GameObject Place(string name, float x, float y)
     {
         GameObject obj = new GameObject(name);

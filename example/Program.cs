@@ -55,16 +55,12 @@ public static class Program
             {
                 throw new InvalidOperationException("this machine's client is already connected");
             }
-            scene.networkManager.selectedShip = int.Parse(words[1]);
-            scene.networkManager.StartClient();
+            scene.Join(int.Parse(words[1]));
         }
         else if (command == "connect" && (count == 1 || count == 2))
         {
-            // Another client sends what its network manager sends when it connects.
-            NetworkConnection conn = Host.ConnectClient();
+            NetworkConnection conn = scene.ConnectClient(int.Parse(words[1]), count == 2 ? words[2] : GameVersion.VERSION);
             Console.WriteLine($"connection {conn.connectionId}");
-            conn.Send(CustomNetworkManager.VersionCheckMsgType, new VersionCheckMessage { version = count == 2 ? words[2] : GameVersion.VERSION });
-            ClientScene.AddPlayer(conn, 0, new ShipSelectionMessage { shipSelection = int.Parse(words[1]) });
         }
         else if (command == "as" && count >= 2)
         {
