@@ -71,7 +71,7 @@ namespace UnityEngine.Networking
             buffer.Add((byte)value);
         }
 
-        public void Write(float value)
+        private void Write(float value)
         {
             byte[] bytes = new byte[4];
             BinaryPrimitives.WriteSingleLittleEndian(bytes, value);
@@ -155,7 +155,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        public float ReadSingle()
+        private float ReadSingle()
         {
             byte[] bytes = { ReadByte(), ReadByte(), ReadByte(), ReadByte() };
             return BinaryPrimitives.ReadSingleLittleEndian(bytes);
