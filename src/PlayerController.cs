@@ -157,10 +157,13 @@ public class PlayerController : NetworkBehaviour
         health = maxHealth;
     }
 
+    /// <summary>
+    /// The server's reset is the client's: health back to its maximum.
+    /// </summary>
     [Server]
     public void ResetPlayerServer()
     {
-        health = maxHealth;
+        ResetPlayer();
     }
 
     /// <summary>

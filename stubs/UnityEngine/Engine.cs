@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Return,
         Escape,
         Space,
