@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 /// <summary>
-/// On the server, a projectile is destroyed by whatever it touches, and a player it touches takes
-/// its damage.
+/// Where the server runs, a projectile is destroyed by whatever it touches, and a player it touches
+/// takes its damage. That includes the payloads and shards that a player's Rpcs make on the server's
+/// own client, which are never spawned.
 /// </summary>
 public class DestroyByContact : NetworkBehaviour
 {
@@ -11,7 +12,7 @@ public class DestroyByContact : NetworkBehaviour
 
     protected virtual void OnCollisionEnter2D(Collision2D collision2D)
     {
-        if (isServer)
+        if (NetworkServer.active)
         {
             HitServer(collision2D.gameObject);
         }
@@ -19,7 +20,7 @@ public class DestroyByContact : NetworkBehaviour
 
     protected virtual void OnTriggerEnter2D(Collider2D collider2D)
     {
-        if (isServer)
+        if (NetworkServer.active)
         {
             HitServer(collider2D.gameObject);
         }

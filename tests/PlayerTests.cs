@@ -166,6 +166,7 @@ public class PlayerTests : SceneTest
     {
         Build("FractureBall");
         PlayerController player = Connect("Blue");
+        PlayerController other = Connect("Red");
         Host.Touch(player.gameObject, Find("MirvPickup"));
         player.CmdFire();
         GameObject mirv = Find("Mirv(Clone)");
@@ -176,6 +177,10 @@ public class PlayerTests : SceneTest
         Rigidbody2D[] payloads = Object.FindObjectsOfType<Rigidbody2D>().Where(b => b.gameObject.name == "MirvPayload(Clone)").ToArray();
         Assert.Equal(3, payloads.Length);
         Assert.All(payloads, payload => Assert.Equal(12, payload.velocity.magnitude, 3));
+        // The payloads are never spawned, yet they hit where the server runs.
+        Assert.Null(Host.Touch(payloads[0].gameObject, other.gameObject));
+        Assert.Equal(85, other.health);
+        Assert.True(payloads[0] == null);
     }
 
     [Fact]
@@ -198,6 +203,8 @@ public class PlayerTests : SceneTest
         Assert.Equal(8, shards.Count(s => s.spawnedBy == player.netId && s.netId.IsEmpty()));
         Assert.Equal(8, shards.Count(s => s.spawnedBy == bot.netId && !s.netId.IsEmpty()));
         Assert.All(shards, s => Assert.Equal(5, s.GetComponent<Rigidbody2D>().velocity.magnitude, 3));
+        Host.Touch(shards.First(s => s.spawnedBy == player.netId).gameObject, bot.gameObject);
+        Assert.Equal(90, bot.health);
     }
 
     [Fact]
