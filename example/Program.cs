@@ -115,7 +115,8 @@ public static class Program
         }
         else if (command == "show" && count == 1)
         {
-            Show(Find(words[1]));
+            // Unlike the other commands, show also finds an inactive object, such as a spectator.
+            Show(Host.Objects.LastOrDefault(o => o.name == words[1]) ?? throw new ArgumentException($"no object named {words[1]}"));
         }
         else if (command == "screen" && count == 0)
         {

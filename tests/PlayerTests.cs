@@ -115,7 +115,7 @@ public class PlayerTests : SceneTest
     public void BotsNamedOnTheCommandLine()
     {
         Assert.Contains("Bot(Clone): active True", RunExample("ixtemex", "show Bot(Clone)"));
-        Assert.Contains("no active object named Bot(Clone)", RunExample("other", "show Bot(Clone)"));
+        Assert.Contains("no object named Bot(Clone)", RunExample("other", "show Bot(Clone)"));
     }
 
     private static string RunExample(string bots, string script)
