@@ -31,6 +31,7 @@ public partial class GameController : NetworkBehaviour
                 CustomNetworkManager.instance.spectatingText = "";
                 followTarget = null;
                 isFollowing = false;
+                return;
             }
             if (Input.GetKeyDown(KeyCode.Space))
             {

@@ -36,6 +36,13 @@ public class GameStateCosmicStrike : GameState
 
         if (gamePhase == Phase.Lobby)
         {
+            // Entries of connections that have gone since are dropped, so they count neither as
+            // ready nor toward a team.
+            foreach (int goneId in readyStatus.Keys.Where(id => !NetworkServer.connections.Any(c => c != null && c.connectionId == id)).ToList())
+            {
+                readyStatus.Remove(goneId);
+                teamColorStatus.Remove(goneId);
+            }
             readyStatus[connectionId] = isReady;
             // An unready player keeps an entry, with "" as the team, so the player counts toward
             // neither team.
@@ -78,6 +85,8 @@ public class GameStateCosmicStrike : GameState
         if (gamePhase == Phase.Match)
         {
             RpcUpdateConnectionsCount(connectionsCount);
+            // A late joiner's own scores are still 0 until it is sent the server's.
+            RpcUpdateScore(redScore, blueScore);
 
             // The connection may already be gone. In that case no spectator request is sent.
             NetworkConnection target = NetworkServer.connections.FirstOrDefault(c => c != null && c.connectionId == connectionId);
@@ -290,6 +299,7 @@ public class GameStateCosmicStrike : GameState
         readyCount = 0;
         blueTeamCount = 0;
         redTeamCount = 0;
+        idleTime = 0;
         readyStatus.Clear();
         teamColorStatus.Clear();
     }

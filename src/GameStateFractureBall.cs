@@ -31,6 +31,13 @@ public class GameStateFractureBall : GameState
         connectionsCount = countPlayerConnections();
         if (gamePhase == Phase.Lobby)
         {
+            // Entries of connections that have gone since are dropped, so they count neither as
+            // ready nor toward a team.
+            foreach (int goneId in readyStatus.Keys.Where(id => !NetworkServer.connections.Any(c => c != null && c.connectionId == id)).ToList())
+            {
+                readyStatus.Remove(goneId);
+                teamColorStatus.Remove(goneId);
+            }
             readyStatus[connectionId] = isReady;
             // Unready players store an empty string, so they drop out of both team counts below.
             teamColorStatus[connectionId] = isReady ? teamColor : "";
@@ -64,6 +71,8 @@ public class GameStateFractureBall : GameState
         else if (gamePhase == Phase.Match)
         {
             RpcUpdateConnectionsCount(connectionsCount);
+            // A late joiner's own scores are still 0 until it is sent the server's.
+            RpcUpdateScore(redScore, blueScore);
 
             // A player who joins during a running match is sent to spectator mode on their own
             // client only. The lobby counts are left untouched.
@@ -143,7 +152,7 @@ public class GameStateFractureBall : GameState
 
         // The match starts only when every connection that owns a player is ready and there are at
         // least two of them. readyCount counts the true entries in readyStatus, which is cleared
-        // only when a match ends.
+        // when a match ends and loses the entries of gone connections at each SetReady.
         if (readyCount == connectionsCount && readyCount >= 2)
         {
             // A one-player difference is allowed. For example, 2 blue against 1 red starts the
@@ -233,6 +242,7 @@ public class GameStateFractureBall : GameState
         this.readyCount = 0;
         this.blueTeamCount = 0;
         this.redTeamCount = 0;
+        this.idleTime = 0;
         readyStatus.Clear();
         teamColorStatus.Clear();
     }

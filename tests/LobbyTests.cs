@@ -31,16 +31,23 @@ public class LobbyTests : SceneTest
         Assert.Equal(GameState.Phase.Lobby, State.gamePhase);
     }
 
-    [Fact]
-    public void UnreadyPlayersCountForNeitherTeamAndHoldTheStart()
+    [Theory]
+    [InlineData("FractureBall")]
+    [InlineData("CosmicStrike")]
+    public void UnreadyAndGonePlayersCountForNeitherTeamAndHoldTheStart(string mode)
     {
-        Build("FractureBall");
+        Build(mode);
         PlayerController[] players = { Connect("Blue"), Connect("Red"), Connect("Red") };
         players[0].CmdSetReady(true);
         players[1].CmdSetReady(true);
         Assert.Equal("Players Ready: 2/3 | Blue: 1 | Red: 1", ui.scoreText.text);
         players[0].CmdSetReady(false);
         Assert.Equal("Players Ready: 1/3 | Blue: 0 | Red: 1", ui.scoreText.text);
+
+        // A ready player leaves; the unready one still holds the start.
+        players[1].connectionToClient.Disconnect();
+        players[2].CmdSetReady(true);
+        Assert.Equal("Players Ready: 1/2 | Blue: 0 | Red: 1", ui.scoreText.text);
         Assert.Equal(GameState.Phase.Lobby, State.gamePhase);
     }
 
