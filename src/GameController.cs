@@ -90,18 +90,17 @@ public partial class GameController : NetworkBehaviour
         // This list holds every start position, team ones included. The Blue and Red arrays are
         // built from tagged objects.
         spawnPoints = Object.FindObjectsOfType<NetworkStartPosition>();
-        GameObject[] array = GameObject.FindGameObjectsWithTag("Blue");
-        spawnPointsBlue = new NetworkStartPosition[array.Length];
-        GameObject[] array2;
-        for (int i = 0; i < array.Length; i = checked(i + 1))
+        GameObject[] blueObjects = GameObject.FindGameObjectsWithTag("Blue");
+        spawnPointsBlue = new NetworkStartPosition[blueObjects.Length];
+        for (int i = 0; i < blueObjects.Length; i++)
         {
-            spawnPointsBlue[i] = array[i].GetComponent<NetworkStartPosition>();
+            spawnPointsBlue[i] = blueObjects[i].GetComponent<NetworkStartPosition>();
         }
-        array2 = GameObject.FindGameObjectsWithTag("Red");
-        spawnPointsRed = new NetworkStartPosition[array2.Length];
-        for (int j = 0; j < array2.Length; j = checked(j + 1))
+        GameObject[] redObjects = GameObject.FindGameObjectsWithTag("Red");
+        spawnPointsRed = new NetworkStartPosition[redObjects.Length];
+        for (int j = 0; j < redObjects.Length; j++)
         {
-            spawnPointsRed[j] = array2[j].GetComponent<NetworkStartPosition>();
+            spawnPointsRed[j] = redObjects[j].GetComponent<NetworkStartPosition>();
         }
         leftBoundary = GameObject.Find("LeftBoundary");
         rightBoundary = GameObject.Find("RightBoundary");
@@ -146,26 +145,25 @@ public partial class GameController : NetworkBehaviour
     }
     public void ExplosionDamagePlayerServer(Vector3 position, float impactRadius, float impactForce, int damage)
     {
-        GameObject[] array = GameObject.FindGameObjectsWithTag("Player");
-        foreach (GameObject gameObject in array)
+        foreach (GameObject player in GameObject.FindGameObjectsWithTag("Player"))
         {
-            float num = Vector3.Distance(position, gameObject.transform.position);
-            if (num <= impactRadius)
+            float distance = Vector3.Distance(position, player.transform.position);
+            if (distance <= impactRadius)
             {
-                float damageMultiplyer = GetDamageMultiplyer(num);
+                float damageMultiplier = GetDamageMultiplier(distance);
                 // The cast truncates, so 1.1 * 25 = 27.5 becomes 27 damage.
-                gameObject.GetComponent<PlayerController>().TakeDamage((int)(damageMultiplyer * (float)damage));
+                player.GetComponent<PlayerController>().TakeDamage((int)(damageMultiplier * damage));
                 // Normalising makes the push equal impactForce at any distance. A player exactly
                 // at the centre gets a zero vector and no push.
-                Vector2 vector = new Vector2(gameObject.transform.position.x - position.x, gameObject.transform.position.y - position.y).normalized * impactForce;
-                PlayerController component = gameObject.GetComponent<PlayerController>();
-                if (gameObject.GetComponent<BotController>() != null)
+                Vector2 knockBack = new Vector2(player.transform.position.x - position.x, player.transform.position.y - position.y).normalized * impactForce;
+                PlayerController playerController = player.GetComponent<PlayerController>();
+                if (player.GetComponent<BotController>() != null)
                 {
-                    component.RpcKnockBackBot(vector);
+                    playerController.RpcKnockBackBot(knockBack);
                 }
                 else
                 {
-                    component.RpcKnockBackPlayer(vector);
+                    playerController.RpcKnockBackPlayer(knockBack);
                 }
             }
         }
@@ -174,7 +172,7 @@ public partial class GameController : NetworkBehaviour
     /// The multiplier falls off in steps. For damage 40 it gives 44 at distance 0.5, 40 at 1.2, 30
     /// at 1.6 and 20 beyond 1.75.
     /// </summary>
-    private float GetDamageMultiplyer(float distanceFromExplosion)
+    private float GetDamageMultiplier(float distanceFromExplosion)
     {
         if (distanceFromExplosion <= 1f)
         {
@@ -195,7 +193,7 @@ public partial class GameController : NetworkBehaviour
     {
         // The coroutine runs on this controller, not on the player. Unity cannot start or keep a
         // coroutine on a deactivated object.
-        player.SetActive(value: false);
+        player.SetActive(false);
         Object.Instantiate(playerExplosion, position, rotation);
         StartCoroutine(DelayedSpawnPlayer(spawnPoint, player));
     }
@@ -210,11 +208,11 @@ public partial class GameController : NetworkBehaviour
         if (pc.respawnPending)
         {
             pc.respawnPending = false;
-            player.SetActive(value: true);
-            Rigidbody2D component = player.GetComponent<Rigidbody2D>();
-            component.velocity = Vector2.zero;
-            component.position = spawnPoint;
-            player.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
+            player.SetActive(true);
+            Rigidbody2D rb = player.GetComponent<Rigidbody2D>();
+            rb.velocity = Vector2.zero;
+            rb.position = spawnPoint;
+            player.transform.rotation = Quaternion.identity;
             player.transform.position = spawnPoint;
             // The synced target position and velocity are reset too, so they match the spawn point
             // and not the place of death.
@@ -260,7 +258,7 @@ public partial class GameController : NetworkBehaviour
         Object.Instantiate(explosion, position, rotation);
         // players and spawnPoints are parallel arrays. Each player respawns at the point with the
         // same index.
-        for (int i = 0; i < players.Length; i = checked(i + 1))
+        for (int i = 0; i < players.Length; i++)
         {
             GameObject player = players[i];
             Vector3 spawnPoint = spawnPoints[i];
@@ -270,7 +268,7 @@ public partial class GameController : NetworkBehaviour
     [ClientRpc]
     public void RpcDelayedSpawnPlayers(GameObject[] players, Vector3[] spawnPoints)
     {
-        for (int i = 0; i < players.Length; i = checked(i + 1))
+        for (int i = 0; i < players.Length; i++)
         {
             GameObject player = players[i];
             Vector3 spawnPoint = spawnPoints[i];
@@ -280,8 +278,7 @@ public partial class GameController : NetworkBehaviour
     [TargetRpc]
     public void TargetSyncExistingPlayersForNewPlayer(NetworkConnection target)
     {
-        PlayerController[] array = Object.FindObjectsOfType<PlayerController>();
-        foreach (PlayerController playerController in array)
+        foreach (PlayerController playerController in Object.FindObjectsOfType<PlayerController>())
         {
             // The local player is skipped, since only remote copies need the initial sync.
             if (!playerController.isLocalPlayer)
@@ -293,7 +290,7 @@ public partial class GameController : NetworkBehaviour
     [ClientRpc]
     public void RpcBroadcastEnterSpectatorMode(GameObject player)
     {
-        player.SetActive(value: false);
+        player.SetActive(false);
         // Clearing the flag makes any DelayedSpawnPlayer already waiting for this player skip its
         // respawn.
         player.GetComponent<PlayerController>().respawnPending = false;
@@ -305,38 +302,38 @@ public partial class GameController : NetworkBehaviour
     }
     public void DelayedSpawnBallServer()
     {
-        StartCoroutine(DelayedSpawnObject(respawnDelay, ball, Vector3.zero, Quaternion.Euler(0f, 0f, 0f)));
+        StartCoroutine(DelayedSpawnObject(respawnDelay, ball, Vector3.zero, Quaternion.identity));
     }
     public void DelayedSpawnSpikeServer()
     {
         // The spike returns at (120, 0, 0) and the ball at the origin.
-        StartCoroutine(DelayedSpawnObject(respawnDelay, spike, new Vector3(120f, 0f, 0f), Quaternion.Euler(0f, 0f, 0f)));
+        StartCoroutine(DelayedSpawnObject(respawnDelay, spike, new Vector3(120f, 0f, 0f), Quaternion.identity));
     }
     public void DelayedSpawnPickupServer(GameObject pickupGameObject)
     {
-        GameObject gameObject = null;
+        GameObject pickupPrefab = null;
         if (pickupGameObject.tag.Equals("MirvPickup"))
         {
-            gameObject = mirvPickup;
+            pickupPrefab = mirvPickup;
         }
         else if (pickupGameObject.tag.Equals("RepulserPickup"))
         {
-            gameObject = repulserPickup;
+            pickupPrefab = repulserPickup;
         }
         else if (pickupGameObject.tag.Equals("ShardPickup"))
         {
-            gameObject = shardPickup;
+            pickupPrefab = shardPickup;
         }
         else if (pickupGameObject.tag.Equals("RipperPickup"))
         {
-            gameObject = ripperPickup;
+            pickupPrefab = ripperPickup;
         }
         // Pickups with any other tag are not respawned.
-        if (gameObject != null)
+        if (pickupPrefab != null)
         {
             // Position and rotation are copied now, so the respawn does not need the consumed
             // pickup to still exist.
-            StartCoroutine(DelayedSpawnObject(pickupRespawnDelay, gameObject, pickupGameObject.transform.position, pickupGameObject.transform.rotation));
+            StartCoroutine(DelayedSpawnObject(pickupRespawnDelay, pickupPrefab, pickupGameObject.transform.position, pickupGameObject.transform.rotation));
         }
     }
     private IEnumerator DelayedSpawnObject(float delay, GameObject objectToSpawn, Vector3 position, Quaternion rotation)
@@ -369,32 +366,28 @@ public partial class GameController : NetworkBehaviour
     }
     public Dictionary<GameObject, Vector3> GetRandomSpawnPointForAllPlayersServer()
     {
-        Dictionary<GameObject, Vector3> dictionary = new Dictionary<GameObject, Vector3>();
-        PlayerController[] array = Object.FindObjectsOfType<PlayerController>();
-        foreach (PlayerController playerController in array)
+        Dictionary<GameObject, Vector3> spawnPointsByPlayer = new Dictionary<GameObject, Vector3>();
+        foreach (PlayerController playerController in Object.FindObjectsOfType<PlayerController>())
         {
-            GameObject gameObject = playerController.gameObject;
-            Vector3 randomSpawnPointForPlayerServer = GetRandomSpawnPointForPlayerServer(gameObject);
-            dictionary.Add(gameObject, randomSpawnPointForPlayerServer);
+            GameObject player = playerController.gameObject;
+            spawnPointsByPlayer.Add(player, GetRandomSpawnPointForPlayerServer(player));
         }
-        return dictionary;
+        return spawnPointsByPlayer;
     }
     private void SelectNextPlayerToFollow()
     {
-        PlayerController[] array = Object.FindObjectsOfType<PlayerController>();
-        List<PlayerController> list = new List<PlayerController>();
-        string text = spectatorPlayerControllerLocal.teamColor;
-        PlayerController[] array2 = array;
-        foreach (PlayerController playerController in array2)
+        List<PlayerController> candidates = new List<PlayerController>();
+        string spectatorTeam = spectatorPlayerControllerLocal.teamColor;
+        foreach (PlayerController playerController in Object.FindObjectsOfType<PlayerController>())
         {
             // A spectator with an empty team colour may follow anyone. Otherwise only active
             // players of the same team qualify.
-            if (playerController != spectatorPlayerControllerLocal && playerController.gameObject.activeSelf && (text == "" || text.Equals(playerController.teamColor)))
+            if (playerController != spectatorPlayerControllerLocal && playerController.gameObject.activeSelf && (spectatorTeam == "" || spectatorTeam.Equals(playerController.teamColor)))
             {
-                list.Add(playerController);
+                candidates.Add(playerController);
             }
         }
-        if (list.Count == 0)
+        if (candidates.Count == 0)
         {
             followTarget = null;
             isFollowing = false;
@@ -402,14 +395,14 @@ public partial class GameController : NetworkBehaviour
         }
         if (followTarget == null)
         {
-            followTarget = list[0];
+            followTarget = candidates[0];
         }
         else
         {
-            int index = list.IndexOf(followTarget);
+            int index = candidates.IndexOf(followTarget);
             // IndexOf gives -1 when the current target has left the list, so following restarts at
             // index 0. With 3 candidates, index 2 wraps to (2 + 1) % 3 = 0.
-            followTarget = list[(index + 1) % list.Count];
+            followTarget = candidates[(index + 1) % candidates.Count];
         }
         CustomNetworkManager.instance.spectatingText = "[Spectating " + followTarget.playerNameString + "]";
     }
@@ -425,13 +418,13 @@ public partial class GameController : NetworkBehaviour
         {
             NetworkInstanceId netId = bulletNetIds[i];
             Vector2 newVelocity = exactVelocities[i];
-            GameObject gameObject = ClientScene.FindLocalObject(netId);
-            if (gameObject != null)
+            GameObject bullet = ClientScene.FindLocalObject(netId);
+            if (bullet != null)
             {
-                Rigidbody2D component = gameObject.GetComponent<Rigidbody2D>();
-                if (component != null)
+                Rigidbody2D rb = bullet.GetComponent<Rigidbody2D>();
+                if (rb != null)
                 {
-                    component.velocity = newVelocity;
+                    rb.velocity = newVelocity;
                 }
             }
         }
