@@ -23,12 +23,12 @@ public class SpawnMirvPayload : NetworkBehaviour
         yield return new WaitForSeconds(delay);
 
         // spawnedBy must still resolve to an object with a PlayerController when the delay ends.
-        GameObject gameObject = NetworkServer.FindLocalObject(spawnedBy);
+        GameObject spawner = NetworkServer.FindLocalObject(spawnedBy);
         Rigidbody2D rb = this.gameObject.GetComponent<Rigidbody2D>();
         // An override of zero keeps the current body velocity. Any other value sends the payloads
         // along this object's up axis at that speed.
         var velocity = payloadSpeedOverride == 0 ? rb.velocity : (Vector2)this.transform.up * payloadSpeedOverride;
-        gameObject.GetComponent<PlayerController>().RpcCreateMirvPayloads(this.gameObject.transform.position, this.gameObject.transform.rotation, velocity);
+        spawner.GetComponent<PlayerController>().RpcCreateMirvPayloads(this.gameObject.transform.position, this.gameObject.transform.rotation, velocity);
 
         Destroy(this.gameObject);
     }

@@ -41,17 +41,17 @@ public class SpawnShardPayload : DestroyByContact
         }
 
         isShardSpawned = true;
-        GameObject gameObject = NetworkServer.FindLocalObject(spawnedBy);
+        GameObject spawner = NetworkServer.FindLocalObject(spawnedBy);
 
         // A spawner with a BotController gets its shards created directly here on the server. Any
         // other spawner gets them through its PlayerController Rpc.
-        if (gameObject.GetComponent<BotController>() != null)
+        if (spawner.GetComponent<BotController>() != null)
         {
-            SpawnShardsOnServer(this.gameObject.transform.position, this.gameObject.transform.rotation, gameObject);
+            SpawnShardsOnServer(this.gameObject.transform.position, this.gameObject.transform.rotation, spawner);
         }
         else
         {
-            gameObject.GetComponent<PlayerController>().RpcCreateShardPayload(this.gameObject.transform.position, this.gameObject.transform.rotation);
+            spawner.GetComponent<PlayerController>().RpcCreateShardPayload(this.gameObject.transform.position, this.gameObject.transform.rotation);
         }
     }
 
@@ -69,15 +69,15 @@ public class SpawnShardPayload : DestroyByContact
             Vector3 offset = Quaternion.Euler(0, 0, angle) * rotation * new Vector3(0, 0.75f, 0);
             Quaternion shardRotation = Quaternion.Euler(0, 0, angle) * rotation;
 
-            GameObject gameObject = Instantiate(playerController.shard, position + offset, shardRotation);
-            gameObject.GetComponent<Rigidbody2D>().velocity = (Vector2)(Quaternion.Euler(0, 0, angle) * rotation * new Vector3(0, shotSpeed / 2, 0));
+            GameObject shard = Instantiate(playerController.shard, position + offset, shardRotation);
+            shard.GetComponent<Rigidbody2D>().velocity = Quaternion.Euler(0, 0, angle) * rotation * new Vector3(0, shotSpeed / 2, 0);
 
             if (networkIdentity != null)
             {
                 // Set before NetworkServer.Spawn so the bot's netId goes out with the spawn.
-                gameObject.GetComponent<IgnoreCollisionWithSpawner>().spawnedBy = networkIdentity.netId;
+                shard.GetComponent<IgnoreCollisionWithSpawner>().spawnedBy = networkIdentity.netId;
             }
-            NetworkServer.Spawn(gameObject);
+            NetworkServer.Spawn(shard);
         }
     }
 }
