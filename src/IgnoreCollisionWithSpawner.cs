@@ -18,32 +18,32 @@ public class IgnoreCollisionWithSpawner : NetworkBehaviour
         base.OnStartServer();
         // A null result, such as when the spawner is already gone, is tolerated and nothing is
         // ignored.
-        var obj = NetworkServer.FindLocalObject(spawnedBy);
-        IgnoreCollision(obj);
+        var spawner = NetworkServer.FindLocalObject(spawnedBy);
+        IgnoreCollision(spawner);
         // A duration of zero keeps the collision ignored for the object's whole life.
         if (duration != 0)
         {
-            StartCoroutine(UnignoreCollisionAfterDuration(obj, duration));
+            StartCoroutine(UnignoreCollisionAfterDuration(spawner, duration));
         }
     }
 
     public override void OnStartClient()
     {
         base.OnStartClient();
-        var obj = ClientScene.FindLocalObject(spawnedBy);
-        IgnoreCollision(obj);
+        var spawner = ClientScene.FindLocalObject(spawnedBy);
+        IgnoreCollision(spawner);
         if (duration != 0)
         {
-            StartCoroutine(UnignoreCollisionAfterDuration(obj, duration));
+            StartCoroutine(UnignoreCollisionAfterDuration(spawner, duration));
         }
     }
 
     //Ignore collisions between a spawned object and a spawner
-    private void IgnoreCollision(GameObject obj)
+    private void IgnoreCollision(GameObject spawner)
     {
-        if (obj != null)
+        if (spawner != null)
         {
-            var collider2DToIgnore = obj.GetComponent<Collider2D>();
+            var collider2DToIgnore = spawner.GetComponent<Collider2D>();
             if (collider2DToIgnore != null)
             {
                 // Child colliders are included so no part of the spawned object hits the spawner's
@@ -57,14 +57,14 @@ public class IgnoreCollisionWithSpawner : NetworkBehaviour
         }
     }
 
-    private IEnumerator UnignoreCollisionAfterDuration(GameObject obj, float duration)
+    private IEnumerator UnignoreCollisionAfterDuration(GameObject spawner, float duration)
     {
         // The spawner may be destroyed while waiting, so it is checked again afterwards.
         yield return new WaitForSeconds(duration);
 
-        if (obj != null)
+        if (spawner != null)
         {
-            var collider2DToIgnore = obj.GetComponent<Collider2D>();
+            var collider2DToIgnore = spawner.GetComponent<Collider2D>();
             if (collider2DToIgnore != null)
             {
                 var colliders = GetComponentsInChildren<Collider2D>();
