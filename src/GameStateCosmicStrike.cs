@@ -370,13 +370,13 @@ public class GameStateCosmicStrike : GameState
             countdown--;
         }
 
-        int countup = matchDuration;
+        int secondsRemaining = matchDuration;
         //do a match timer at the match
-        while (countup > 0 && !spikePlanted && gamePhase == Phase.Match)
+        while (secondsRemaining > 0 && !spikePlanted && gamePhase == Phase.Match)
         {
-            RpcUpdateTimerText(countup);
+            RpcUpdateTimerText(secondsRemaining);
             yield return new WaitForSeconds(1f);
-            countup--;
+            secondsRemaining--;
 
             //inactivity check
             int activeCount = 0;
@@ -406,7 +406,7 @@ public class GameStateCosmicStrike : GameState
             }
         }
         //round end if spike not planted
-        if (gamePhase == Phase.Match && !spikePlanted && countup <= 0)
+        if (gamePhase == Phase.Match && !spikePlanted && secondsRemaining <= 0)
         {
             blueScore++;
             RpcUpdateScore(redScore, blueScore);

@@ -384,7 +384,7 @@ public class GameStateFractureBall : GameState
             }
             gameController.RpcCreateBallExplosion(pos, rot, players, spawnPoints);
 
-            // ✅ Remove the old ball
+            // Remove the old ball
             if (existingBall.GetComponent<NetworkIdentity>() != null)
             {
                 // A networked ball is destroyed through the server so it also disappears on every
