@@ -88,9 +88,9 @@ public class PriorityQueue
     private void BubbleDown(int index)
     {
 
-        // lastIndex ends each pass on the smallest of the node and its two children. After a swap
-        // it equals the new index, so the next comparison starts from the node being sunk.
-        int lastIndex = index;
+        // smallestIndex ends each pass on the smallest of the node and its two children. After a
+        // swap it equals the new index, so the next comparison starts from the node being sunk.
+        int smallestIndex = index;
         while (true)
         {
             // The children of index i are 2i + 1 and 2i + 2, so index 2 has children 5 and 6.
@@ -98,26 +98,26 @@ public class PriorityQueue
             int rightChild = 2 * index + 2;
 
             // Check if left child exists and has a higher priority
-            if (leftChild < heap.Count && heap[leftChild].Priority < heap[lastIndex].Priority)
+            if (leftChild < heap.Count && heap[leftChild].Priority < heap[smallestIndex].Priority)
             {
-                lastIndex = leftChild;
+                smallestIndex = leftChild;
             }
 
             // Check if right child exists and has a higher priority
-            if (rightChild < heap.Count && heap[rightChild].Priority < heap[lastIndex].Priority)
+            if (rightChild < heap.Count && heap[rightChild].Priority < heap[smallestIndex].Priority)
             {
-                lastIndex = rightChild;
+                smallestIndex = rightChild;
             }
 
             // Stops when neither child is strictly smaller, so equal priorities are never swapped.
-            if (lastIndex == index)
+            if (smallestIndex == index)
                 break;
 
             QueueItem tmp = heap[index];
-            heap[index] = heap[lastIndex];
-            heap[lastIndex] = tmp;
+            heap[index] = heap[smallestIndex];
+            heap[smallestIndex] = tmp;
 
-            index = lastIndex;
+            index = smallestIndex;
         }
     }
 
