@@ -1,11 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using System.Runtime.InteropServices;
 namespace Unity
 {
-    [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-
     public class GeneratedNetworkCode
     {
         public static UnityEngine.GameObject[] _ReadArrayGameObject_None(NetworkReader reader)
@@ -19,9 +16,7 @@ namespace Unity
             UnityEngine.GameObject[] value = new UnityEngine.GameObject[num];
             for (ushort i = 0; i < num; i++)
             {
-                // The ref local writes the read value straight into the array slot.
-                ref UnityEngine.GameObject temp = ref value[i];
-                temp = reader.ReadGameObject();
+                value[i] = reader.ReadGameObject();
             }
             return value;
         }
@@ -35,8 +30,7 @@ namespace Unity
 			var value = new Vector3[num];
 			for (ushort i = 0; i < num; i++)
 			{
-				ref Vector3 temp = ref value[i];
-				temp = reader.ReadVector3();
+				value[i] = reader.ReadVector3();
 			}
 			return value;
 		}
@@ -87,8 +81,7 @@ namespace Unity
             NetworkInstanceId[] value = new NetworkInstanceId[num];
             for (ushort i = 0; i < num; i++)
             {
-                ref NetworkInstanceId temp = ref value[i];
-                temp = reader.ReadNetworkId();
+                value[i] = reader.ReadNetworkId();
             }
             return value;
         }
@@ -106,8 +99,7 @@ namespace Unity
             var value = new Vector2[num];
             for (ushort i = 0; i < num; i++)
             {
-                ref Vector2 temp = ref value[i];
-                temp = reader.ReadVector2();
+                value[i] = reader.ReadVector2();
             }
             return value;
         }
